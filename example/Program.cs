@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+
+using Microsoft.TeamFoundation.VersionControl.Client;
+
+/// <summary>
+/// Does the native side's part: sets Globals up, keeps each wrapper it receives in its registry and
+/// works through the handle, one command a line on standard input.
+/// </summary>
+internal class Program
+{
+    static int _server;
+    static int _versionControl;
+    static int _workspace;
+
+    static void Main()
+    {
+        Globals.rnd = new Random();
+        Globals.syncObj = new object();
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            if (line.Trim() == "")
+                continue;
+            try
+            {
+                Run(line.Split(' '));
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("error: " + e.Message);
+            }
+        }
+    }
+
+    static void Run(string[] words)
+    {
+        string[] paths = words.Skip(1).ToArray();
+        Func<int, string> word = i => i < words.Length ? words[i] : "";
+        switch (words[0])
+        {
+            case "connect":
+                new TfCheckClient_managed();
+                TfServer_managed connected = new TfServer_managed(word(1), word(2), word(3));
+                connected.Authenticate();
+                int server = TfServerRegistry.Register(connected);
+                int versionControl = VersionControlServerRegistry.AddVersionControlServer(TfServerRegistry.Lookup(server).GetVersionControlServer());
+                if (_server != 0)
+                {
+                    TfServerRegistry.remove(_server);
+                    VersionControlServerRegistry.remove(_versionControl);
+                }
+                _server = server;
+                _versionControl = versionControl;
+                Console.WriteLine(VersionControl().AuthenticatedUser());
+                break;
+            case "workspace":
+                SetWorkspace(VersionControl().GetWorkspace(word(1), word(2)));
+                break;
+            case "workspace-of":
+                SetWorkspace(VersionControl().GetWorkspaceByPath(word(1)));
+                break;
+            case "workspaces":
+                int workspaces = TfWorkspacesRegistry.Register(VersionControl().QueryWorkspaces(word(1)));
+                for (int i = 0; i < TfWorkspacesRegistry.Lookup(workspaces).Count(); i++)
+                {
+                    int workspace = TfWorkspaceRegistry.Register(TfWorkspacesRegistry.Lookup(workspaces).Get(i));
+                    Console.WriteLine(TfWorkspaceRegistry.Lookup(workspace).Name() + " " + TfWorkspaceRegistry.Lookup(workspace).OwnerName());
+                    TfWorkspaceRegistry.remove(workspace);
+                }
+                TfWorkspacesRegistry.remove(workspaces);
+                break;
+            case "map":
+                Workspace().Map(word(1), word(2));
+                break;
+            case "server-item":
+                Console.WriteLine(Workspace().GetServerItemForLocalItem(word(1)));
+                break;
+            default:
+                throw new ArgumentException("unknown command " + words[0]);
+        }
+    }
+
+    static TfVersionControlServer_managed VersionControl()
+    {
+        return VersionControlServerRegistry.GetVersionControlServer(_versionControl);
+    }
+
+    static TfWorkspace_managed Workspace()
+    {
+        return TfWorkspaceRegistry.Lookup(_workspace);
+    }
+
+    static void SetWorkspace(TfWorkspace_managed workspace)
+    {
+        if (_workspace != 0)
+            TfWorkspaceRegistry.remove(_workspace);
+        _workspace = TfWorkspaceRegistry.Register(workspace);
+        Console.WriteLine(workspace.Name() + " " + workspace.OwnerName());
+    }
+}

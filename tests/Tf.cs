@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// Joins the wrappers as the native side does, each test on a server URL of its own.
+/// </summary>
+internal static class Tf
+{
+    [ModuleInitializer]
+    internal static void SetUpGlobals()
+    {
+        Globals.rnd = new Random();
+        Globals.syncObj = new object();
+    }
+
+    public static string NewUrl()
+    {
+        return "http://localhost:8080/tfs/" + Guid.NewGuid();
+    }
+
+    public static TfVersionControlServer_managed Connect(string url)
+    {
+        TfServer_managed server = new TfServer_managed(url, "alice", "secret");
+        server.Authenticate();
+        return server.GetVersionControlServer();
+    }
+
+    /// <summary>
+    /// The workspace, mapping $/Proj to a new local folder.
+    /// </summary>
+    public static TfWorkspace_managed Workspace(TfVersionControlServer_managed versionControl, string name, out string folder)
+    {
+        folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Directory.CreateDirectory(folder);
+        TfWorkspace_managed workspace = versionControl.GetWorkspace(name, "alice");
+        workspace.Map("$/Proj", folder);
+        return workspace;
+    }
+}
+
+/// <summary>
+/// Gives the values it is handed, in turn.
+/// </summary>
+internal class ScriptedRandom : Random
+{
+    readonly Queue<int> _values;
+
+    public ScriptedRandom(params int[] values)
+    {
+        _values = new Queue<int>(values);
+    }
+
+    public override int Next()
+    {
+        return _values.Dequeue();
+    }
+}
