@@ -76,6 +76,47 @@ internal class Program
             case "server-item":
                 Console.WriteLine(Workspace().GetServerItemForLocalItem(word(1)));
                 break;
+            case "add":
+                Console.WriteLine(paths.Length == 1 ? Workspace().PendAdd(paths[0]) : Workspace().PendAdd(paths));
+                break;
+            case "add-recursive":
+                Console.WriteLine(Workspace().PendAddRecursive(word(1)));
+                break;
+            case "edit":
+                Console.WriteLine(paths.Length == 1 ? Workspace().PendEdit(paths[0]) : Workspace().PendEdit(paths));
+                break;
+            case "lock":
+                Console.WriteLine(Workspace().PendEdit(new[] { word(1) }, RecursionType.Full, null, LockLevel.CheckOut));
+                break;
+            case "delete":
+                Console.WriteLine(paths.Length == 1 ? Workspace().PendDelete(paths[0]) : Workspace().PendDelete(paths));
+                break;
+            case "undo":
+                Console.WriteLine(Workspace().Undo(word(1)));
+                break;
+            case "pending":
+                int pending = TfPendingChangesRegistry.Register(paths.Length == 0 ? Workspace().GetPendingChanges()
+                    : paths.Length == 1 ? Workspace().GetPendingChanges(paths[0]) : Workspace().GetPendingChanges(paths));
+                for (int i = 0; i < TfPendingChangesRegistry.Lookup(pending).Count(); i++)
+                {
+                    int change = TfPendingChangeRegistry.Register(TfPendingChangesRegistry.Lookup(pending).Get(i));
+                    TfPendingChange_managed pendingChange = TfPendingChangeRegistry.Lookup(change);
+                    Console.WriteLine(pendingChange.ChangeType() + " " + pendingChange.ChangeTypeName() + " " + pendingChange.FileName());
+                    TfPendingChangeRegistry.remove(change);
+                }
+                TfPendingChangesRegistry.remove(pending);
+                break;
+            case "checkin":
+                int changes = TfPendingChangesRegistry.Register(Workspace().GetPendingChanges());
+                Console.WriteLine(Workspace().CheckIn(TfPendingChangesRegistry.Lookup(changes), String.Join(" ", paths)));
+                TfPendingChangesRegistry.remove(changes);
+                break;
+            case "revision":
+                Console.WriteLine(Workspace().GetCurrentRevisionNum(word(1)));
+                break;
+            case "exists":
+                Console.WriteLine(VersionControl().ServerItemExists(word(1)));
+                break;
             default:
                 throw new ArgumentException("unknown command " + words[0]);
         }

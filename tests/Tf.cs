@@ -38,6 +38,22 @@ internal static class Tf
         workspace.Map("$/Proj", folder);
         return workspace;
     }
+
+    /// <summary>
+    /// Writes the file under the folder, pends its add or edit and checks it in; gives the changeset.
+    /// </summary>
+    public static int CheckIn(TfWorkspace_managed workspace, string folder, string file, string content)
+    {
+        string path = Path.Combine(folder, file);
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        bool added = !File.Exists(path);
+        File.WriteAllText(path, content);
+        if (added)
+            workspace.PendAdd(path);
+        else
+            workspace.PendEdit(path);
+        return workspace.CheckIn(workspace.GetPendingChanges(), "wrote " + file);
+    }
 }
 
 /// <summary>
