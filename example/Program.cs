@@ -117,6 +117,26 @@ internal class Program
             case "exists":
                 Console.WriteLine(VersionControl().ServerItemExists(word(1)));
                 break;
+            case "get":
+                Workspace().Get();
+                break;
+            case "get-all":
+                Workspace().GetSpecial(word(1));
+                break;
+            case "get-dated":
+                Workspace().GetDated(word(1), DateTime.Parse(word(2)));
+                break;
+            case "history":
+                int history = ChangesetsRegistry.AddChangesets(VersionControl().QueryHistory(word(1)));
+                while (ChangesetsRegistry.GetChangesets(history).MoveNext())
+                {
+                    int changeset = ChangesetRegistry.AddChangeset(ChangesetsRegistry.GetChangesets(history).Current());
+                    TfChangeset_managed found = ChangesetRegistry.GetChangeset(changeset);
+                    Console.WriteLine(found.Revision() + " " + found.Author() + " " + found.CreationDate().ToString("o") + " " + found.Comment());
+                    ChangesetRegistry.remove(changeset);
+                }
+                ChangesetsRegistry.remove(history);
+                break;
             default:
                 throw new ArgumentException("unknown command " + words[0]);
         }
