@@ -137,6 +137,27 @@ internal class Program
                 }
                 ChangesetsRegistry.remove(history);
                 break;
+            case "label":
+                VersionControl().CreateLabel(word(1), word(2));
+                break;
+            case "labels":
+                int labels = TfLabelsRegistry.Register(VersionControl().QueryLabels(word(1)));
+                for (int i = 0; i < TfLabelsRegistry.Lookup(labels).Count(); i++)
+                {
+                    int label = TfLabelRegistry.Register(TfLabelsRegistry.Lookup(labels).Get(i));
+                    TfLabel_managed labelled = TfLabelRegistry.Lookup(label);
+                    Console.WriteLine(labelled.Name() + " " + labelled.Comment() + " " + labelled.ModifiedDate().ToString("o")
+                        + (words.Length > 2 ? " " + labelled.RequestChangesetId(word(2)) : ""));
+                    TfLabelRegistry.remove(label);
+                }
+                TfLabelsRegistry.remove(labels);
+                break;
+            case "unlabel":
+                VersionControl().RemoveLabel(word(1), word(2));
+                break;
+            case "get-labeled":
+                Workspace().GetLabeled(word(1), word(2), word(3));
+                break;
             default:
                 throw new ArgumentException("unknown command " + words[0]);
         }
