@@ -158,9 +158,45 @@ internal class Program
             case "get-labeled":
                 Workspace().GetLabeled(word(1), word(2), word(3));
                 break;
+            case "branch":
+                Console.WriteLine(Workspace().PendBranch(word(1), word(2)));
+                break;
+            case "branch-label":
+                Console.WriteLine(Workspace().PendBranchLabel(word(1), word(2), word(3), word(4), true));
+                break;
+            case "tree":
+                PrintBranches(BranchTreeItemsRegistry.AddBranchTreeItems(VersionControl().GetBranchTree(word(1))), 0);
+                break;
             default:
                 throw new ArgumentException("unknown command " + words[0]);
         }
+    }
+
+    /// <summary>
+    /// Prints each tree item, indented by depth, with the item it was branched from below the root,
+    /// and releases the handle.
+    /// </summary>
+    static void PrintBranches(int items, int depth)
+    {
+        for (int i = 0; i < BranchTreeItemsRegistry.GetBranchTreeItems(items).Count(); i++)
+        {
+            int item = BranchTreeItemRegistry.AddBranchTreeItem(BranchTreeItemsRegistry.GetBranchTreeItems(items).Get(i));
+            TfBranchTreeItem_managed branch = BranchTreeItemRegistry.GetBranchTreeItem(item);
+            string line = new string(' ', 2 * depth) + Describe(ItemRegistry.AddItem(branch.ToItem()));
+            if (depth > 0)
+                line += " from " + Describe(ItemRegistry.AddItem(branch.FromItem()));
+            Console.WriteLine(line);
+            PrintBranches(BranchTreeItemsRegistry.AddBranchTreeItems(branch.Children()), depth + 1);
+            BranchTreeItemRegistry.remove(item);
+        }
+        BranchTreeItemsRegistry.remove(items);
+    }
+
+    static string Describe(int item)
+    {
+        string described = ItemRegistry.GetItem(item).ServerItem() + " " + ItemRegistry.GetItem(item).ChangesetId();
+        ItemRegistry.remove(item);
+        return described;
     }
 
     static TfVersionControlServer_managed VersionControl()
