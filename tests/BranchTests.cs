@@ -2,37 +2,27 @@ using System.IO;
 
 using Xunit;
 
-public class BranchTests
+public class BranchTests : WorkspaceTest
 {
-    readonly TfVersionControlServer_managed _versionControl = Tf.Connect(Tf.NewUrl());
-    readonly TfWorkspace_managed _workspace;
-    readonly string _folder;
-
     public BranchTests()
     {
-        _workspace = Tf.Workspace(_versionControl, "ws1", out _folder);
         Tf.CheckIn(_workspace, _folder, "main/a.txt", "one");
         _versionControl.CreateLabel("$/Proj/main", "L1");
         Tf.CheckIn(_workspace, _folder, "main/a.txt", "two");
         _workspace.PendBranch("$/Proj/main", "$/Proj/dev");
     }
 
-    string Content(string file)
-    {
-        return File.ReadAllText(Path.Combine(_folder, file));
-    }
-
     [Fact]
     public void BranchesTakeTheLatestOrTheLabelledContent()
     {
-        Assert.Equal(2, _workspace.PendBranchLabel("$/Proj/main", Path.Combine(_folder, "rel"), "L1", "$/Proj", true));
-        Assert.Equal("one", Content("rel/a.txt"));
-        Assert.False(File.Exists(Path.Combine(_folder, "dev", "a.txt")));
+        Assert.Equal(2, _workspace.PendBranchLabel("$/Proj/main", Local("rel"), "L1", "$/Proj", true));
+        Assert.Equal("one", File.ReadAllText(Local("rel/a.txt")));
+        Assert.False(File.Exists(Local("dev/a.txt")));
         Assert.Equal(3, _workspace.CheckIn(_workspace.GetPendingChanges(), "branches"));
 
         _workspace.Get();
-        Assert.Equal("two", Content("dev/a.txt"));
-        Assert.Equal("one", Content("rel/a.txt"));
+        Assert.Equal("two", File.ReadAllText(Local("dev/a.txt")));
+        Assert.Equal("one", File.ReadAllText(Local("rel/a.txt")));
     }
 
     [Fact]

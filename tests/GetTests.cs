@@ -3,17 +3,8 @@ using System.IO;
 
 using Xunit;
 
-public class GetTests
+public class GetTests : WorkspaceTest
 {
-    readonly TfVersionControlServer_managed _versionControl = Tf.Connect(Tf.NewUrl());
-    readonly TfWorkspace_managed _workspace;
-    readonly string _folder;
-
-    public GetTests()
-    {
-        _workspace = Tf.Workspace(_versionControl, "ws1", out _folder);
-    }
-
     [Fact]
     public void GetLeavesFilesAtTheLatestVersionWhileGetSpecialWritesThemAgain()
     {
@@ -42,9 +33,9 @@ public class GetTests
         DateTime first = history.Current().CreationDate();
 
         _workspace.GetDated(_folder, first);
-        Assert.Equal("one", File.ReadAllText(Path.Combine(_folder, "a.txt")));
+        Assert.Equal("one", File.ReadAllText(Local("a.txt")));
         _workspace.GetDated("$/Proj", first.AddSeconds(-1));
-        Assert.False(File.Exists(Path.Combine(_folder, "a.txt")));
+        Assert.False(File.Exists(Local("a.txt")));
     }
 
     [Fact]
@@ -53,7 +44,7 @@ public class GetTests
         Tf.CheckIn(_workspace, _folder, "a.txt", "one");
         Tf.CheckIn(_workspace, _folder, "b.txt", "one");
         Tf.CheckIn(_workspace, _folder, "a.txt", "two");
-        TfChangesets_managed history = _versionControl.QueryHistory(Path.Combine(_folder, "a.txt"));
+        TfChangesets_managed history = _versionControl.QueryHistory(Local("a.txt"));
         Assert.True(history.MoveNext());
         Assert.Equal(3, history.Current().Revision());
         Assert.Equal("alice", history.Current().Author());

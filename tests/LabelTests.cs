@@ -3,15 +3,10 @@ using System.IO;
 
 using Xunit;
 
-public class LabelTests
+public class LabelTests : WorkspaceTest
 {
-    readonly TfVersionControlServer_managed _versionControl = Tf.Connect(Tf.NewUrl());
-    readonly TfWorkspace_managed _workspace;
-    readonly string _folder;
-
     public LabelTests()
     {
-        _workspace = Tf.Workspace(_versionControl, "ws1", out _folder);
         Tf.CheckIn(_workspace, _folder, "main/a.txt", "one");
         _versionControl.CreateLabel("$/Proj/main", "L1");
         Tf.CheckIn(_workspace, _folder, "main/a.txt", "two");
@@ -33,8 +28,8 @@ public class LabelTests
     public void GetLabeledBringsBackTheLabelledContent()
     {
         _workspace.GetLabeled("$/Proj/main", "L1", "$/Proj");
-        Assert.Equal("one", File.ReadAllText(Path.Combine(_folder, "main", "a.txt")));
-        Assert.False(File.Exists(Path.Combine(_folder, "main", "new.txt")));
+        Assert.Equal("one", File.ReadAllText(Local("main/a.txt")));
+        Assert.False(File.Exists(Local("main/new.txt")));
     }
 
     [Fact]

@@ -4,22 +4,8 @@ using System.IO;
 using Microsoft.TeamFoundation.VersionControl.Client;
 using Xunit;
 
-public class PendingChangeTests
+public class PendingChangeTests : WorkspaceTest
 {
-    readonly TfVersionControlServer_managed _versionControl = Tf.Connect(Tf.NewUrl());
-    readonly TfWorkspace_managed _workspace;
-    readonly string _folder;
-
-    public PendingChangeTests()
-    {
-        _workspace = Tf.Workspace(_versionControl, "ws1", out _folder);
-    }
-
-    string Local(string file)
-    {
-        return Path.Combine(_folder, file);
-    }
-
     [Fact]
     public void AddsAreCheckedInAsOneChangeset()
     {

@@ -57,6 +57,26 @@ internal static class Tf
 }
 
 /// <summary>
+/// A test on a server of its own, with workspace ws1 mapping $/Proj to a new local folder.
+/// </summary>
+public abstract class WorkspaceTest
+{
+    private protected readonly TfVersionControlServer_managed _versionControl = Tf.Connect(Tf.NewUrl());
+    private protected readonly TfWorkspace_managed _workspace;
+    private protected readonly string _folder;
+
+    protected WorkspaceTest()
+    {
+        _workspace = Tf.Workspace(_versionControl, "ws1", out _folder);
+    }
+
+    private protected string Local(string file)
+    {
+        return Path.Combine(_folder, file);
+    }
+}
+
+/// <summary>
 /// Gives the values it is handed, in turn.
 /// </summary>
 internal class ScriptedRandom : Random
