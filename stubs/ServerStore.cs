@@ -81,6 +81,11 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             return version != null && !version.Deleted;
         }
 
+        public bool IsFile(string item)
+        {
+            return Items[item][0].Content != null;
+        }
+
         /// <summary>
         /// The changeset that first created the item or anything below it.
         /// </summary>

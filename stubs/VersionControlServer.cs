@@ -69,7 +69,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         {
             string item = ServerPath(path);
             return Store.Find(item, RecursionType.Full).Any(i => Store.Exists(i, Int32.MaxValue)
-                && (itemType == ItemType.Any || (i == item && Store.Items[i][0].Content != null)));
+                && (itemType == ItemType.Any || (i == item && Store.IsFile(i))));
         }
 
         /// <summary>

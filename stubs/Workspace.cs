@@ -219,7 +219,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
                 if (item == null)
                     continue;
                 List<string> items = Store.Find(item, recursion).Where(i => Store.Exists(i, Int32.MaxValue)
-                    && (changeType == ChangeType.Delete || Store.Items[i][0].Content != null)).ToList();
+                    && (changeType == ChangeType.Delete || Store.IsFile(i))).ToList();
                 if (items.Count == 0)
                     _server.OnNonFatalError(item + " is not on the server");
                 foreach (string pended in items.OrderByDescending(i => i, StringComparer.Ordinal))
@@ -352,7 +352,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
         public ExtendedItem[][] GetExtendedItems(ItemSpec[] itemSpecs, DeletedState deletedState, ItemType itemType)
         {
             return itemSpecs.Select(spec => Store.Find(GetServerItemForLocalItem(spec.Item), spec.Recursion)
-                .Where(item => itemType == ItemType.Any || Store.Items[item][0].Content != null)
+                .Where(item => itemType == ItemType.Any || Store.IsFile(item))
                 .Select(item => new ExtendedItem { VersionLocal = _local.TryGetValue(item, out int version) ? version : 0 })
                 .ToArray()).ToArray();
         }
