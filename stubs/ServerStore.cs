@@ -81,6 +81,22 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             return version != null && !version.Deleted;
         }
 
+        /// <summary>
+        /// The changeset of each item at the path, or below it with RecursionType.Full, that exists at
+        /// the version.
+        /// </summary>
+        public Dictionary<string, int> ExistingAt(string path, RecursionType recursion, VersionSpec version)
+        {
+            Dictionary<string, int> existing = new Dictionary<string, int>();
+            foreach (string item in Find(path, recursion))
+            {
+                ItemVersion itemVersion = VersionAt(item, version.Bound(this, item));
+                if (itemVersion != null && !itemVersion.Deleted)
+                    existing.Add(item, itemVersion.Changeset);
+            }
+            return existing;
+        }
+
         public bool IsFile(string item)
         {
             return Items[item][0].Content != null;

@@ -94,12 +94,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
                 string path = ServerPath(spec.ItemSpec.Item);
                 if (label.Scope == null)
                     label.Scope = String.Join("/", path.Split('/').Take(2));
-                foreach (string item in Store.Find(path, spec.ItemSpec.Recursion))
-                {
-                    ItemVersion version = Store.VersionAt(item, spec.Version.Bound(Store, item));
-                    if (version != null && !version.Deleted)
-                        items.Add(new Item(item, version.Changeset));
-                }
+                items.AddRange(Store.ExistingAt(path, spec.ItemSpec.Recursion, spec.Version).Select(e => new Item(e.Key, e.Value)));
             }
             if (childOption == LabelChildOption.Fail && Store.Labels.Any(l => l.Name == label.Name && l.Scope == label.Scope))
                 throw new InvalidOperationException("The label " + label.Name + " already exists in " + label.Scope);

@@ -243,13 +243,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             string target = Resolve(targetPath);
             if (source == null || target == null)
                 return 0;
-            Dictionary<string, int> sources = new Dictionary<string, int>();
-            foreach (string item in Store.Find(source, RecursionType.Full))
-            {
-                ItemVersion itemVersion = Store.VersionAt(item, version.Bound(Store, item));
-                if (itemVersion != null && !itemVersion.Deleted)
-                    sources.Add(item, itemVersion.Changeset);
-            }
+            Dictionary<string, int> sources = Store.ExistingAt(source, RecursionType.Full, version);
             if (sources.Count == 0)
             {
                 _server.OnNonFatalError(source + " is not on the server");
