@@ -569,11 +569,9 @@ internal class BranchTreeItemsRegistry
     {
         uint handle;
 
-        // The dictionary is created outside the lock, so two first calls racing here can each
-        // build one; the lock below only guards draw-and-add.
-        if (coll == null) coll = new System.Collections.Generic.Dictionary<int, TfBranchTreeItems_managed>();
         using (new Lock(Globals.syncObj))
         {
+            if (coll == null) coll = new System.Collections.Generic.Dictionary<int, TfBranchTreeItems_managed>();
             // Handles are drawn at random from Random.Next, which yields 0..Int32.MaxValue-1, so
             // the cast to uint never wraps and every handle is non-negative when returned as int.
             handle = (uint)Globals.rnd.Next();
@@ -624,9 +622,9 @@ internal class BranchTreeItemRegistry
     {
         uint handle;
 
-        if (coll == null) coll = new System.Collections.Generic.Dictionary<int, TfBranchTreeItem_managed>();
         using (new Lock(Globals.syncObj))
         {
+            if (coll == null) coll = new System.Collections.Generic.Dictionary<int, TfBranchTreeItem_managed>();
             handle = (uint)Globals.rnd.Next();
             while (coll.ContainsKey((int)handle) || (handle == 0))
                 handle = (uint)Globals.rnd.Next();
@@ -669,9 +667,9 @@ internal class VersionControlServerRegistry
     {
         uint handle;
 
-        if (coll == null) coll = new System.Collections.Generic.Dictionary<int, TfVersionControlServer_managed>();
         using (new Lock(Globals.syncObj))
         {
+            if (coll == null) coll = new System.Collections.Generic.Dictionary<int, TfVersionControlServer_managed>();
             handle = (uint)Globals.rnd.Next();
             while (coll.ContainsKey((int)handle) || (handle == 0))
                 handle = (uint)Globals.rnd.Next();
@@ -714,9 +712,9 @@ internal class ChangesetRegistry
     {
         uint handle;
 
-        if (coll == null) coll = new System.Collections.Generic.Dictionary<int, TfChangeset_managed>();
         using (new Lock(Globals.syncObj))
         {
+            if (coll == null) coll = new System.Collections.Generic.Dictionary<int, TfChangeset_managed>();
             handle = (uint)Globals.rnd.Next();
             while (coll.ContainsKey((int)handle) || (handle == 0))
                 handle = (uint)Globals.rnd.Next();
@@ -759,9 +757,9 @@ internal class ChangesetsRegistry
     {
         uint handle;
 
-        if (coll == null) coll = new System.Collections.Generic.Dictionary<int, TfChangesets_managed>();
         using (new Lock(Globals.syncObj))
         {
+            if (coll == null) coll = new System.Collections.Generic.Dictionary<int, TfChangesets_managed>();
             handle = (uint)Globals.rnd.Next();
             while (coll.ContainsKey((int)handle) || (handle == 0))
                 handle = (uint)Globals.rnd.Next();
@@ -804,9 +802,9 @@ internal class ItemRegistry
     {
         uint handle;
 
-        if (coll == null) coll = new System.Collections.Generic.Dictionary<int, TfItem_managed>();
         using (new Lock(Globals.syncObj))
         {
+            if (coll == null) coll = new System.Collections.Generic.Dictionary<int, TfItem_managed>();
             handle = (uint)Globals.rnd.Next();
             while (coll.ContainsKey((int)handle) || (handle == 0))
                 handle = (uint)Globals.rnd.Next();
