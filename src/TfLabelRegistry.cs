@@ -38,12 +38,12 @@ internal class TfLabelRegistry
     /// </summary>
     public static TfLabel_managed Lookup(int handle)
     {
-        TfLabel_managed _;
+        TfLabel_managed ret;
         using (new Lock(Globals.syncObj))
         {
-            _ = coll[handle];
+            ret = coll[handle];
         }
-        return _;
+        return ret;
     }
 
     /// <summary>
@@ -51,18 +51,18 @@ internal class TfLabelRegistry
     /// </summary>
     public static int count()
     {
-        int _;
+        int ret;
         using (new Lock(Globals.syncObj))
         {
             if (null == coll)
             {
-                _ = 0;
+                ret = 0;
             }
             else
             {
-                _ = coll.Count;
+                ret = coll.Count;
             }
         }
-        return _;
+        return ret;
     }
 }

@@ -36,12 +36,12 @@ internal class TfLabelsRegistry
 
     public static TfLabels_managed Lookup(int handle)
     {
-        TfLabels_managed _;
+        TfLabels_managed ret;
         using (new Lock(Globals.syncObj))
         {
-            _ = coll[handle];
+            ret = coll[handle];
         }
-        return _;
+        return ret;
     }
 
     /// <summary>
@@ -49,18 +49,18 @@ internal class TfLabelsRegistry
     /// </summary>
     public static int count()
     {
-        int _;
+        int ret;
         using (new Lock(Globals.syncObj))
         {
             if (null == coll)
             {
-                _ = 0;
+                ret = 0;
             }
             else
             {
-                _ = coll.Count;
+                ret = coll.Count;
             }
         }
-        return _;
+        return ret;
     }
 }

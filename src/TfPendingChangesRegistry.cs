@@ -38,12 +38,12 @@ internal class TfPendingChangesRegistry
     /// </summary>
     public static TfPendingChanges_managed Lookup(int handle)
     {
-        TfPendingChanges_managed _;
+        TfPendingChanges_managed ret;
         using (new Lock(Globals.syncObj))
         {
-            _ = coll[handle];
+            ret = coll[handle];
         }
-        return _;
+        return ret;
     }
 
     /// <summary>
@@ -51,18 +51,18 @@ internal class TfPendingChangesRegistry
     /// </summary>
     public static int count()
     {
-        int _;
+        int ret;
         using (new Lock(Globals.syncObj))
         {
             if (null == coll)
             {
-                _ = 0;
+                ret = 0;
             }
             else
             {
-                _ = coll.Count;
+                ret = coll.Count;
             }
         }
-        return _;
+        return ret;
     }
 }

@@ -37,12 +37,12 @@ internal class TfServerRegistry
     /// </summary>
     public static TfServer_managed Lookup(int handle)
     {
-        TfServer_managed _;
+        TfServer_managed ret;
         using (new Lock(Globals.syncObj))
         {
-            _ = coll[handle];
+            ret = coll[handle];
         }
-        return _;
+        return ret;
     }
 
     /// <summary>
@@ -50,18 +50,18 @@ internal class TfServerRegistry
     /// </summary>
     public static int count()
     {
-        int _;
+        int ret;
         using (new Lock(Globals.syncObj))
         {
             if (null == coll)
             {
-                _ = 0;
+                ret = 0;
             }
             else
             {
-                _ = coll.Count;
+                ret = coll.Count;
             }
         }
-        return _;
+        return ret;
     }
 }

@@ -37,12 +37,12 @@ internal class TfWorkspacesRegistry
     /// </summary>
     public static TfWorkspaces_managed Lookup(int handle)
     {
-        TfWorkspaces_managed _;
+        TfWorkspaces_managed ret;
         using (new Lock(Globals.syncObj))
         {
-            _ = coll[handle];
+            ret = coll[handle];
         }
-        return _;
+        return ret;
     }
 
     /// <summary>
@@ -50,18 +50,18 @@ internal class TfWorkspacesRegistry
     /// </summary>
     public static int count()
     {
-        int _;
+        int ret;
         using (new Lock(Globals.syncObj))
         {
             if (null == coll)
             {
-                _ = 0;
+                ret = 0;
             }
             else
             {
-                _ = coll.Count;
+                ret = coll.Count;
             }
         }
-        return _;
+        return ret;
     }
 }
