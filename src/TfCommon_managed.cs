@@ -543,7 +543,7 @@ internal class Lock : IDisposable
         System.Threading.Monitor.Enter(m_pObject);
     }
 
-    private void brm()
+    private void Release()
     {
         System.Threading.Monitor.Exit(m_pObject);
     }
