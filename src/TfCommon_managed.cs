@@ -184,8 +184,7 @@ internal class TfWorkspace_managed
 		
 		// VersionLocal is the changeset number of the copy in this workspace, not the latest on
 		// the server.
-		int itemNo = item.VersionLocal;
-		return itemNo;
+		return item.VersionLocal;
     }
 
 }
@@ -320,7 +319,7 @@ internal class TfCheckClient_managed
     {
 		// Constructing CancelException forces the client assembly to load, so a missing client
 		// install fails here at construction.
-		CancelException ex = new CancelException();
+		new CancelException();
     }
 }
 
