@@ -534,23 +534,23 @@ internal class Globals
 /// </summary>
 internal class Lock : IDisposable
 {
-    private object m_pObject;
+    private object _lockObject;
 
-    public Lock(object pObject)
+    public Lock(object lockObject)
     {
-        this.m_pObject = pObject;
-        System.Threading.Monitor.Enter(m_pObject);
+        this._lockObject = lockObject;
+        System.Threading.Monitor.Enter(_lockObject);
     }
 
     private void Release()
     {
-        System.Threading.Monitor.Exit(m_pObject);
+        System.Threading.Monitor.Exit(_lockObject);
     }
 
     protected virtual void Dispose(bool disposing)
     {
         if (disposing)
-            System.Threading.Monitor.Exit(m_pObject);
+            System.Threading.Monitor.Exit(_lockObject);
     }
 
     public void Dispose() 
